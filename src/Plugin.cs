@@ -5,6 +5,8 @@ using UnityEngine;
 
 namespace ResourceScanner
 {
+    public enum ValueFormat { Percent, Numbers }
+
     [BepInPlugin(GUID, NAME, VERSION)]
     public class Plugin : BaseUnityPlugin
     {

@@ -4,8 +4,9 @@ namespace ResourceScanner
 {
     /// <summary>
     /// None comes first, so it is default(Kind).
+    /// Only Deposit targets can be opened in the X-ray window.
     /// </summary>
-    public enum Kind { None, Tree, Log, Stump, Rock, Ore, Nest }
+    public enum Kind { None, Tree, Log, Stump, Rock, Deposit, Nest }
 
     /// <summary>
     /// One scan result; HealthHud keeps the last one it showed.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using TMPro;
@@ -79,7 +80,8 @@ namespace ResourceScanner
                 Collect();
                 if (_pieces.Count == 0) { Close(); return; }
                 Render();
-                _count.text = _pieces.Count + "/" + _total + " left";
+                // An area drawn by several renderers is one piece for the counter.
+                _count.text = _pieces.Select(p => p.Index).Distinct().Count() + "/" + _total + " left";
                 Position();
             } catch (Exception e) {
                 Plugin.Log.LogWarning("X-ray window failed: " + e);
@@ -133,7 +135,7 @@ namespace ResourceScanner
             _ground = _hasGround ? ground : 0f;
             _win.gameObject.SetActive(true);
             _cam.enabled = true;
-            Plugin.Debug("X-ray window opened on " + ((UnityEngine.Component) obj).gameObject.name + ": " + _pieces.Count + "/" + _total
+            Plugin.Debug("X-ray window opened on " + ((UnityEngine.Component) obj).gameObject.name + ": " + _pieces.Select(p => p.Index).Distinct().Count() + "/" + _total
                           + " pieces, size " + b.size.x.ToString("0.0") + " x " + b.size.y.ToString("0.0") + " x " + b.size.z.ToString("0.0") + " m"
                           + ", ground " + (_hasGround ? (_ground - b.min.y).ToString("0.0") + " m above the bottom" : "unknown")
                           + ", layer " + _layer + ".");
