@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using ResourceScanner;
+using UnityEngine;
+using Xunit;
+
+public class LoadTests : Scene
+{
+    [Fact]
+    public void LoaderBindsTheSettingsAndAddsTheComponents()
+    {
+        Start("[1 - General]\nReach = 20\n\n[2 - Display]\n## edited\nFormat = Numbers\n");
+
+        Assert.Equal(15f, Plugin.Reach.Value);
+        Assert.Equal(ValueFormat.Numbers, Plugin.Format.Value);
+        Assert.Equal(KeyCode.Mouse1, Plugin.XRayKey.Value);
+        string file = File.ReadAllText(ConfigPath);
+        Assert.Contains("Reach = 15", file);
+        Assert.Contains("[3 - X-ray]", file);
+        GameObject manager = Resources.FindObjectsOfTypeAll<HealthHud>().Single().gameObject;
+        Assert.Equal("ResourceScanner_Manager", manager.name);
+        Assert.NotNull(manager.GetComponent<XRay>());
+        Assert.Contains("[Info   :Resource Scanner] Resource Scanner 0.5.0 loaded.", Log.ToString());
+    }
+
+    [Fact]
+    public void DetailedLogWritesTheBoxAndTheWindow()
+    {
+        Start("[9 - Debug]\nDetailedLog = true\n");
+        Look(World.Tree, World.Axe);
+        OpenXRay(World.Copper.GetComponent<MineRock5>().m_hitAreas[0].m_collider.gameObject);
+        World.Player.m_rightItem = null;
+        World.Run(0.1f);
+
+        string log = Log.ToString();
+        Assert.Contains("Box built. Background: inventory Player/woodpanel_playerinventory + Border/panel_frame", log);
+        Assert.Contains("Tree (Beech1): 180 / 300", log);
+        Assert.Contains("X-ray window opened on rock4_copper: 3/4 pieces", log);
+        Assert.Contains("X-ray window at 840, 254 (under minimap)", log);
+        Assert.Contains("X-ray window closed.", log);
+    }
+}

@@ -1,0 +1,82 @@
+using System.Linq;
+using ResourceScanner;
+using UnityEngine;
+using Xunit;
+
+public class XRayTests : Scene
+{
+    readonly MineRock5 _copper;
+
+    public XRayTests()
+    {
+        Start();
+        _copper = World.Copper.GetComponent<MineRock5>();
+    }
+
+    static float[] Heights(System.Func<Graphics.Draw, bool> which)
+        => Graphics.drawn.Where(which).Select(d => d.matrix.MultiplyPoint(Vector3.zero).y).OrderBy(y => y).ToArray();
+
+    static bool Piece(Graphics.Draw d) => d.material.shader.name == "Standard";
+
+    [Fact]
+    public void KeyOpensTheWindowOnTheAimedDeposit()
+    {
+        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+
+        Assert.Equal("3/4 left; its camera drew 3 pieces, 1 highlights, ground plane at y 0.00", World.XRayWindow());
+        Assert.Equal(new[] { -1.5f, 0.5f, 1.5f }, Heights(Piece));
+        Assert.Equal(new[] { 1.5f }, Heights(d => !Piece(d) && d.mesh.vertices.Length == 8));
+        Assert.All(Graphics.drawn, d => Assert.Equal(31, d.layer));
+        Assert.Equal(1 << 31, Graphics.drawn[0].camera.cullingMask);
+    }
+
+    [Fact]
+    public void MinedPieceDropsOutOnTheNextFrame()
+    {
+        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+        World.SetPieces(_copper, 30f, 0f, 0f, 75f);
+        World.Run(0.1f);
+        Assert.StartsWith("2/4 left", World.XRayWindow());
+        Assert.Equal(new[] { -1.5f, 1.5f }, Heights(Piece));
+    }
+
+    [Fact]
+    public void WindowClosesAfterCloseAfterAndWhenThePickaxeIsPutAway()
+    {
+        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+        LookAway();
+        World.Run(2.5f);
+        Assert.StartsWith("3/4 left", World.XRayWindow());
+        World.Run(1f);
+        Assert.Equal("closed", World.XRayWindow());
+
+        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+        World.Player.m_rightItem = World.Axe;
+        World.Run(0.1f);
+        Assert.Equal("closed", World.XRayWindow());
+    }
+
+    [Fact]
+    public void NoFreeLayerTurnsXRayOff()
+    {
+        string[] names = (string[])LayerMask.names.Clone();
+        try
+        {
+            for (int i = 8; i < 32; i++) LayerMask.names[i] = "taken" + i;
+            OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+        }
+        finally { names.CopyTo(LayerMask.names, 0); }
+
+        Assert.Contains("[Warning:Resource Scanner] No free layer for the X-ray camera; X-ray is off.", Log.ToString());
+        Assert.False(Plugin.XRay.Value);
+        Assert.Equal("closed", World.XRayWindow());
+    }
+
+    [Fact]
+    public void MineRockAreasAreDrawnWithAllTheirMeshes()
+    {
+        OpenXRay(World.Tin.GetComponent<MineRock>().m_hitAreas[0].gameObject);
+        Assert.Equal("2/3 left; its camera drew 3 pieces, 2 highlights, ground plane at y 0.00", World.XRayWindow());
+        Assert.Equal(new[] { 0.5f, 1.25f, 1.75f }, Heights(Piece));
+    }
+}
