@@ -15,10 +15,12 @@ public class World
     public static readonly ItemDrop.ItemData Axe = Tool(Skills.SkillType.Axes), Pickaxe = Tool(Skills.SkillType.Pickaxes), Club = Tool(Skills.SkillType.Clubs);
 
     public readonly GameObject HudRoot = new GameObject("HudRoot", typeof(RectTransform));
-    public readonly GameObject EnemyBar;
     public readonly Player Player;
     public readonly Transform Camera;
     public readonly GameObject Tree, Log, Stump, Rock, Nest, Copper, Tin;
+    // The hit piece on top of each deposit.
+    public GameObject CopperTop => Copper.GetComponent<MineRock5>().m_hitAreas[0].m_collider.gameObject;
+    public GameObject TinTop => Tin.GetComponent<MineRock>().m_hitAreas[0].gameObject;
 
     static readonly Mesh Cube = new Mesh
     {
@@ -57,17 +59,17 @@ public class World
         enemies.m_baseHud = Ui("BaseHud", enemies.transform);
         enemies.m_baseHud.SetActive(false);
         Ui("Name", enemies.m_baseHud.transform).AddComponent<TextMeshProUGUI>();
-        EnemyBar = Ui("Health", enemies.m_baseHud.transform);
-        ((RectTransform)EnemyBar.transform).sizeDelta = new Vector2(100f, 8f);
-        RectTransform slow = (RectTransform)Ui("health_slow", EnemyBar.transform).transform;
+        GameObject bar = Ui("Health", enemies.m_baseHud.transform);
+        ((RectTransform)bar.transform).sizeDelta = new Vector2(100f, 8f);
+        RectTransform slow = (RectTransform)Ui("health_slow", bar.transform).transform;
         slow.anchorMin = Vector2.zero;
         slow.anchorMax = Vector2.one;
         slow.sizeDelta = Vector2.zero;
         slow.gameObject.AddComponent<GuiBar>();
-        GameObject fast = Ui("health_fast", EnemyBar.transform);
+        GameObject fast = Ui("health_fast", bar.transform);
         ((RectTransform)fast.transform).sizeDelta = new Vector2(100f, 8f);
         fast.AddComponent<GuiBar>();
-        Ui("HealthText", EnemyBar.transform).AddComponent<TextMeshProUGUI>();
+        Ui("HealthText", bar.transform).AddComponent<TextMeshProUGUI>();
 
         GameObject tip = new GameObject("InventoryTooltip", typeof(RectTransform));
         tip.SetActive(false);
@@ -224,6 +226,31 @@ public class World
 
     // At the middle of the target's collider.
     public void Aim(GameObject target) => Aim(target.transform.TransformPoint(target.GetComponent<BoxCollider>().center));
+
+    /// <summary>
+    /// Holds the tool, aims at the target for two seconds and says what the health box shows.
+    /// </summary>
+    public string Look(GameObject target, ItemDrop.ItemData tool)
+    {
+        Player.m_rightItem = tool;
+        Aim(target);
+        Run(2f);
+        return HealthBox();
+    }
+
+    // Up at the sky, where there is nothing to hit.
+    public void LookAway() => Aim(Player.transform.position + new Vector3(0f, 50f, 1f));
+
+    /// <summary>
+    /// With a pickaxe in hand, aims at the piece and presses the X-ray key.
+    /// </summary>
+    public void OpenXRay(GameObject piece)
+    {
+        Player.m_rightItem = Pickaxe;
+        Aim(piece);
+        Run(0.5f);
+        Run(0.1f, Plugin.XRayKey.Value);
+    }
 
     /// <summary>
     /// Runs the engine's frames, 10 a second, with the keys pressed in the first.

@@ -26,6 +26,8 @@ namespace ResourceScanner
         private int _aimed = -1;              // hit area under the crosshair when last seen, -1 if it wasn't
         private float _lastAim;
         private int _total;                   // all areas of the deposit, for the counter
+        // Areas drawn in the window; an area drawn by several renderers counts once.
+        private int Standing => _pieces.Select(p => p.Index).Distinct().Count();
         private readonly List<Piece> _pieces = new List<Piece>();
         private Vector3 _center;              // window geometry, world coordinates
         private float _radius = 1f;
@@ -80,8 +82,7 @@ namespace ResourceScanner
                 Collect();
                 if (_pieces.Count == 0) { Close(); return; }
                 Render();
-                // An area drawn by several renderers is one piece for the counter.
-                _count.text = _pieces.Select(p => p.Index).Distinct().Count() + "/" + _total + " left";
+                _count.text = Standing + "/" + _total + " left";
                 Position();
             } catch (Exception e) {
                 Plugin.Log.LogWarning("X-ray window failed: " + e);
@@ -135,7 +136,7 @@ namespace ResourceScanner
             _ground = _hasGround ? ground : 0f;
             _win.gameObject.SetActive(true);
             _cam.enabled = true;
-            Plugin.Debug("X-ray window opened on " + ((UnityEngine.Component) obj).gameObject.name + ": " + _pieces.Select(p => p.Index).Distinct().Count() + "/" + _total
+            Plugin.Debug("X-ray window opened on " + ((UnityEngine.Component) obj).gameObject.name + ": " + Standing + "/" + _total
                           + " pieces, size " + b.size.x.ToString("0.0") + " x " + b.size.y.ToString("0.0") + " x " + b.size.z.ToString("0.0") + " m"
                           + ", ground " + (_hasGround ? (_ground - b.min.y).ToString("0.0") + " m above the bottom" : "unknown")
                           + ", layer " + _layer + ".");

@@ -27,8 +27,8 @@ public class LoadTests : Scene
     public void DetailedLogWritesTheBoxAndTheWindow()
     {
         Start("[9 - Debug]\nDetailedLog = true\n");
-        Look(World.Tree, World.Axe);
-        OpenXRay(World.Copper.GetComponent<MineRock5>().m_hitAreas[0].m_collider.gameObject);
+        World.Look(World.Tree, World.Axe);
+        World.OpenXRay(World.CopperTop);
         World.Player.m_rightItem = null;
         World.Run(0.1f);
 

@@ -35,22 +35,4 @@ public abstract class Scene : IDisposable
         }
         World = new World();
     }
-
-    protected string Look(GameObject target, ItemDrop.ItemData tool)
-    {
-        World.Player.m_rightItem = tool;
-        World.Aim(target);
-        World.Run(1.5f);
-        return World.HealthBox();
-    }
-
-    protected void LookAway() => World.Aim(World.Player.transform.position + new Vector3(0f, 50f, 1f));
-
-    protected void OpenXRay(GameObject piece)
-    {
-        World.Player.m_rightItem = World.Pickaxe;
-        World.Aim(piece);
-        World.Run(0.5f);
-        World.Run(0.1f, KeyCode.Mouse1);
-    }
 }

@@ -5,13 +5,7 @@ using Xunit;
 
 public class XRayTests : Scene
 {
-    readonly MineRock5 _copper;
-
-    public XRayTests()
-    {
-        Start();
-        _copper = World.Copper.GetComponent<MineRock5>();
-    }
+    public XRayTests() => Start();
 
     static float[] Heights(System.Func<Graphics.Draw, bool> which)
         => Graphics.drawn.Where(which).Select(d => d.matrix.MultiplyPoint(Vector3.zero).y).OrderBy(y => y).ToArray();
@@ -21,7 +15,7 @@ public class XRayTests : Scene
     [Fact]
     public void KeyOpensTheWindowOnTheAimedDeposit()
     {
-        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+        World.OpenXRay(World.CopperTop);
 
         Assert.Equal("3/4 left; its camera drew 3 pieces, 1 highlights, ground plane at y 0.00", World.XRayWindow());
         Assert.Equal(new[] { -1.5f, 0.5f, 1.5f }, Heights(Piece));
@@ -33,8 +27,8 @@ public class XRayTests : Scene
     [Fact]
     public void MinedPieceDropsOutOnTheNextFrame()
     {
-        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
-        World.SetPieces(_copper, 30f, 0f, 0f, 75f);
+        World.OpenXRay(World.CopperTop);
+        World.SetPieces(World.Copper.GetComponent<MineRock5>(), 30f, 0f, 0f, 75f);
         World.Run(0.1f);
         Assert.StartsWith("2/4 left", World.XRayWindow());
         Assert.Equal(new[] { -1.5f, 1.5f }, Heights(Piece));
@@ -43,14 +37,14 @@ public class XRayTests : Scene
     [Fact]
     public void WindowClosesAfterCloseAfterAndWhenThePickaxeIsPutAway()
     {
-        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
-        LookAway();
+        World.OpenXRay(World.CopperTop);
+        World.LookAway();
         World.Run(2.5f);
         Assert.StartsWith("3/4 left", World.XRayWindow());
         World.Run(1f);
         Assert.Equal("closed", World.XRayWindow());
 
-        OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+        World.OpenXRay(World.CopperTop);
         World.Player.m_rightItem = World.Axe;
         World.Run(0.1f);
         Assert.Equal("closed", World.XRayWindow());
@@ -63,7 +57,7 @@ public class XRayTests : Scene
         try
         {
             for (int i = 8; i < 32; i++) LayerMask.names[i] = "taken" + i;
-            OpenXRay(_copper.m_hitAreas[0].m_collider.gameObject);
+            World.OpenXRay(World.CopperTop);
         }
         finally { names.CopyTo(LayerMask.names, 0); }
 
@@ -75,7 +69,7 @@ public class XRayTests : Scene
     [Fact]
     public void MineRockAreasAreDrawnWithAllTheirMeshes()
     {
-        OpenXRay(World.Tin.GetComponent<MineRock>().m_hitAreas[0].gameObject);
+        World.OpenXRay(World.TinTop);
         Assert.Equal("2/3 left; its camera drew 3 pieces, 2 highlights, ground plane at y 0.00", World.XRayWindow());
         Assert.Equal(new[] { 0.5f, 1.25f, 1.75f }, Heights(Piece));
     }
