@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 public class Skills
 {
-    public enum SkillType { None, Swords, Clubs, Axes, Pickaxes }
+    public enum SkillType { None, Clubs, Axes, Pickaxes }
 }
 
 public class ItemDrop : MonoBehaviour
@@ -50,17 +50,17 @@ public class WearNTear : MonoBehaviour { }
 
 public class TreeBase : MonoBehaviour
 {
-    public float m_health = 100f;
+    public float m_health;
 }
 
 public class TreeLog : MonoBehaviour
 {
-    public float m_health = 60f;
+    public float m_health;
 }
 
 public class Destructible : MonoBehaviour
 {
-    public float m_health = 1f;
+    public float m_health;
 }
 
 // What makes a nest spawn.
@@ -77,7 +77,7 @@ public class MineRock5 : MonoBehaviour
         public float m_health;
     }
 
-    public float m_health = 350f;
+    public float m_health;
     public List<HitArea> m_hitAreas = new List<HitArea>();
 
     public int GetAreaIndex(Collider area) => m_hitAreas.FindIndex(a => a.m_collider == area);
@@ -86,7 +86,7 @@ public class MineRock5 : MonoBehaviour
 // A deposit whose pieces keep their health in one ZDO value each, "Health" and the index.
 public class MineRock : MonoBehaviour
 {
-    public float m_health = 2f;
+    public float m_health;
     public Collider[] m_hitAreas = new Collider[0];
     public MeshRenderer[][] m_areaMeshes = new MeshRenderer[0][];
 
@@ -100,7 +100,7 @@ public class Game : MonoBehaviour
 {
     public static Game instance;
     public static int m_worldLevel;
-    public float m_worldLevelMineHPMultiplier = 1f;
+    public float m_worldLevelMineHPMultiplier;
 
     void Awake() { instance = this; }
 }
