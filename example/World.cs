@@ -36,11 +36,11 @@ public class World
         Hud hud = new GameObject("Hud").AddComponent<Hud>();
         hud.m_rootObject = HudRoot;
         hud.m_hoverName = Ui("HoverName", HudRoot.transform).AddComponent<TextMeshProUGUI>();
-        hud.m_hoverName.font = new TMP_FontAsset { name = "AveriaSerifLibre-Bold" };
+        hud.m_hoverName.font = new TMP_FontAsset { name = "Serif-Bold" };
 
         GameObject window = Ui("Player", HudRoot.transform);
         window.SetActive(false);
-        window.AddComponent<Image>().sprite = new Sprite { name = "woodpanel_playerinventory" };
+        window.AddComponent<Image>().sprite = new Sprite { name = "inventory_panel" };
         RectTransform border = (RectTransform)Ui("Border", window.transform).transform;
         border.anchorMin = Vector2.zero;
         border.anchorMax = Vector2.one;
@@ -71,14 +71,14 @@ public class World
         fast.AddComponent<GuiBar>();
         Ui("HealthText", bar.transform).AddComponent<TextMeshProUGUI>();
 
-        GameObject tip = new GameObject("InventoryTooltip", typeof(RectTransform));
+        GameObject tip = new GameObject("Tooltip", typeof(RectTransform));
         tip.SetActive(false);
         Ui("Topic", tip.transform).AddComponent<TextMeshProUGUI>();
-        Ui("Text", tip.transform).AddComponent<TextMeshProUGUI>().font = new TMP_FontAsset { name = "AveriaSerifLibre-Regular" };
-        new GameObject("CraftButton").AddComponent<UITooltip>().m_tooltipPrefab = tip;
+        Ui("Text", tip.transform).AddComponent<TextMeshProUGUI>().font = new TMP_FontAsset { name = "Serif-Regular" };
+        new GameObject("Button").AddComponent<UITooltip>().m_tooltipPrefab = tip;
 
         // The game: its named layers, leaving 24..31 free.
-        string[] layers = { "piece", "terrain", "character", "item", "static_solid", "Default_small", "vehicle", "effect", "hitbox", "viewblock", "WaterVolume", "smoke" };
+        string[] layers = { "piece", "terrain", "character", "item", "static", "small", "ship", "effect", "hitbox", "viewblock", "water", "smoke" };
         layers.CopyTo(LayerMask.names, 8);
 
         // The world, flat terrain at height 0, the player and the resources around it.
@@ -94,15 +94,15 @@ public class World
         cam.transform.localPosition = new Vector3(0f, 2.5f, -2.5f);
         Camera = cam.transform;
 
-        Tree = Resource("Beech1", 0f, new Vector3(0.6f, 8f, 0.6f), 200f, 180f, typeof(TreeBase));
-        Log = Resource("beech_log", 45f, new Vector3(0.6f, 0.6f, 0.6f), 100f, 75f, typeof(TreeLog));
-        Stump = Resource("Beech_Stub", 90f, new Vector3(0.6f, 0.5f, 0.6f), 50f, -1f, typeof(Destructible));
-        Rock = Resource("rock4_coast", 135f, new Vector3(1.5f, 2f, 1.5f), 200f, 30f, typeof(Destructible));
-        Nest = Resource("Spawner_GreydwarfNest", 180f, new Vector3(1.2f, 1.5f, 1.2f), 100f, 120f, typeof(Destructible), typeof(SpawnArea));
+        Tree = Resource("birch", 0f, new Vector3(0.6f, 8f, 0.6f), 200f, 180f, typeof(TreeBase));
+        Log = Resource("birch_log", 45f, new Vector3(0.6f, 0.6f, 0.6f), 100f, 75f, typeof(TreeLog));
+        Stump = Resource("birch_stump", 90f, new Vector3(0.6f, 0.5f, 0.6f), 50f, -1f, typeof(Destructible));
+        Rock = Resource("boulder_rock", 135f, new Vector3(1.5f, 2f, 1.5f), 200f, 30f, typeof(Destructible));
+        Nest = Resource("spawner_nest", 180f, new Vector3(1.2f, 1.5f, 1.2f), 100f, 120f, typeof(Destructible), typeof(SpawnArea));
 
         // A deposit of four pieces in a column, two of them buried: the top one is hit, the third
         // mined.
-        Copper = Resource("rock4_copper", 225f, Vector3.zero, 50f, -1f, typeof(MineRock5));
+        Copper = Resource("copper_deposit", 225f, Vector3.zero, 50f, -1f, typeof(MineRock5));
         MineRock5 m5 = Copper.GetComponent<MineRock5>();
         Material copper = new Material(Shader.Find("Standard")) { name = "copper" };
         for (int i = 0; i < 4; i++)
@@ -116,7 +116,7 @@ public class World
 
         // A deposit of three areas in a column: the top one is hit and drawn by two meshes, the
         // bottom one is buried and mined.
-        Tin = Resource("MineRock_Tin", 270f, Vector3.zero, 40f, -1f, typeof(MineRock));
+        Tin = Resource("tin_deposit", 270f, Vector3.zero, 40f, -1f, typeof(MineRock));
         MineRock mr = Tin.GetComponent<MineRock>();
         Material tin = new Material(Shader.Find("Standard")) { name = "tin" };
         mr.m_hitAreas = new Collider[3];
@@ -232,7 +232,7 @@ public class World
     /// </summary>
     public string Look(GameObject target, ItemDrop.ItemData tool)
     {
-        Player.m_rightItem = tool;
+        Player.m_heldItem = tool;
         Aim(target);
         Run(2f);
         return HealthBox();
@@ -246,7 +246,7 @@ public class World
     /// </summary>
     public void OpenXRay(GameObject piece)
     {
-        Player.m_rightItem = Pickaxe;
+        Player.m_heldItem = Pickaxe;
         Aim(piece);
         Run(0.5f);
         Run(0.1f, Plugin.XRayKey.Value);

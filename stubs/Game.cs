@@ -32,13 +32,13 @@ public class Player : MonoBehaviour
     public static Player m_localPlayer;
     public float m_health = 100f;
     // The item in the right hand, null with empty hands.
-    public ItemDrop.ItemData m_rightItem;
+    public ItemDrop.ItemData m_heldItem;
 
     void Awake() { m_localPlayer = this; }
 
     // Eye height above the player's feet.
     public Vector3 GetEyePoint() => transform.position + Vector3.up * 1.6f;
-    public ItemDrop.ItemData GetCurrentWeapon() => m_rightItem;
+    public ItemDrop.ItemData GetCurrentWeapon() => m_heldItem;
     public bool IsDead() => m_health <= 0f;
 }
 

@@ -58,7 +58,7 @@ public class HealthBoxTests : Scene
     [Fact]
     public void NearMissIsFoundBySphereCast()
     {
-        World.Player.m_rightItem = World.Axe;
+        World.Player.m_heldItem = World.Axe;
         // 0.12 m beside the trunk, which the plain ray misses.
         World.Aim(World.Tree.transform.position + new Vector3(0.42f, 1.5f, 0f));
         World.Run(1.5f);

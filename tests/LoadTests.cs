@@ -29,13 +29,13 @@ public class LoadTests : Scene
         Start("[9 - Debug]\nDetailedLog = true\n");
         World.Look(World.Tree, World.Axe);
         World.OpenXRay(World.CopperTop);
-        World.Player.m_rightItem = null;
+        World.Player.m_heldItem = null;
         World.Run(0.1f);
 
         string log = Log.ToString();
-        Assert.Contains("Box built. Background: inventory Player/woodpanel_playerinventory + Border/panel_frame", log);
-        Assert.Contains("Tree (Beech1): 180 / 300", log);
-        Assert.Contains("X-ray window opened on rock4_copper: 3/4 pieces", log);
+        Assert.Contains("Box built. Background: inventory Player/inventory_panel + Border/panel_frame", log);
+        Assert.Contains("Tree (birch): 180 / 300", log);
+        Assert.Contains("X-ray window opened on copper_deposit: 3/4 pieces", log);
         Assert.Contains("X-ray window at 840, 254 (under minimap)", log);
         Assert.Contains("X-ray window closed.", log);
     }

@@ -45,7 +45,7 @@ public class XRayTests : Scene
         Assert.Equal("closed", World.XRayWindow());
 
         World.OpenXRay(World.CopperTop);
-        World.Player.m_rightItem = World.Axe;
+        World.Player.m_heldItem = World.Axe;
         World.Run(0.1f);
         Assert.Equal("closed", World.XRayWindow());
     }
