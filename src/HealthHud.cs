@@ -58,10 +58,11 @@ namespace ResourceScanner
 
         void Update()
         {
-            // With no HUD, as in menus, the box is only hidden. A box destroyed along with its HUD
-            // compares equal to null, so the next HUD gets a new one.
+            // With no HUD, as in menus, nothing counts as aimed at and the box is only hidden. A box
+            // destroyed along with its HUD compares equal to null, so the next HUD gets a new one.
             if (!Plugin.Enabled.Value || Hud.instance == null)
             {
+                Current = null;
                 // Still null until the first successful Build.
                 if (_group != null) _group.alpha = 0f;
                 return;

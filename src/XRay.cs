@@ -370,6 +370,9 @@ namespace ResourceScanner
             vob.transform.SetParent(_win, false);
             _raw = vob.AddComponent<RawImage>();
             _raw.raycastTarget = false;
+            // A window rebuilt for a new HUD takes the kept camera's texture here; the first one gets
+            // it from BuildCamera.
+            _raw.texture = _rt;
             RectTransform vr = _raw.rectTransform;
             vr.anchorMin = vr.anchorMax = new Vector2(0.5f, 1f);
             vr.pivot = new Vector2(0.5f, 1f);

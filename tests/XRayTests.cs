@@ -1,6 +1,7 @@
 using System.Linq;
 using ResourceScanner;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class XRayTests : Scene
@@ -22,6 +23,22 @@ public class XRayTests : Scene
         Assert.Equal(new[] { 1.5f }, Heights(d => !Piece(d) && d.mesh.vertices.Length == 8));
         Assert.All(Graphics.drawn, d => Assert.Equal(31, d.layer));
         Assert.Equal(1 << 31, Graphics.drawn[0].camera.cullingMask);
+    }
+
+    RawImage View() => World.HudRoot.GetComponentsInChildren<RawImage>(true).Single(r => r.gameObject.name == "View");
+
+    // The window goes with the HUD when the world is left; the camera stays.
+    [Fact]
+    public void WindowBuiltAgainForANewHudShowsTheCameraImage()
+    {
+        World.OpenXRay(World.CopperTop);
+        Object.Destroy(View().transform.parent.gameObject);
+        World.LookAway();
+        World.Run(4f);
+        World.OpenXRay(World.TinTop);
+
+        Assert.StartsWith("2/3 left", World.XRayWindow());
+        Assert.Same(Graphics.drawn[0].camera.targetTexture, View().texture);
     }
 
     [Fact]
