@@ -13,6 +13,8 @@ public class XRayTests : Scene
 
     static bool Piece(Graphics.Draw d) => d.material.shader.name == "Standard";
 
+    RawImage View() => World.HudRoot.GetComponentsInChildren<RawImage>(true).Single(r => r.gameObject.name == "View");
+
     [Fact]
     public void KeyOpensTheWindowOnTheAimedDeposit()
     {
@@ -24,8 +26,6 @@ public class XRayTests : Scene
         Assert.All(Graphics.drawn, d => Assert.Equal(31, d.layer));
         Assert.Equal(1 << 31, Graphics.drawn[0].camera.cullingMask);
     }
-
-    RawImage View() => World.HudRoot.GetComponentsInChildren<RawImage>(true).Single(r => r.gameObject.name == "View");
 
     // The window goes with the HUD when the world is left; the camera stays.
     [Fact]
