@@ -59,11 +59,11 @@ namespace ResourceScanner
 
             Player p = Player.m_localPlayer;
             ItemDrop.ItemData weapon = p != null ? p.GetCurrentWeapon() : null;
-            bool axe = p != null && !p.IsDead() && weapon != null && weapon.m_shared.m_skillType == Skills.SkillType.Pickaxes;
-            if (!axe) { Close(); return; }
+            bool pickaxe = p != null && !p.IsDead() && weapon != null && weapon.m_shared.m_skillType == Skills.SkillType.Pickaxes;
+            if (!pickaxe) { Close(); return; }
 
             Target t = HealthHud.Current;
-            bool aimed = t != null && t.Kind == Kind.Deposit && (UnityEngine.Object) t.Key != null;
+            bool aimed = t != null && t.Kind == Kind.Deposit && t.Key != null;
 
             if (aimed && Input.GetKeyDown(Plugin.XRayKey.Value))
             {
@@ -181,11 +181,11 @@ namespace ResourceScanner
             }
             // The element type of the list is nested in the game class, so it is read as a plain
             // IList and its fields through reflection.
-            System.Collections.IList a = _m5Areas.GetValue(m5) as System.Collections.IList;
-            if (a == null) return;
-            _total = a.Count;
-            for (int i = 0; i < a.Count; i++) {
-                object area = a[i];
+            System.Collections.IList areas = _m5Areas.GetValue(m5) as System.Collections.IList;
+            if (areas == null) return;
+            _total = areas.Count;
+            for (int i = 0; i < areas.Count; i++) {
+                object area = areas[i];
                 // Areas at zero health or below count toward the total but are not drawn.
                 if ((float) _haHealth.GetValue(area) <= 0f) continue;
                 MeshFilter mf = _haMesh.GetValue(area) as MeshFilter;
@@ -230,8 +230,8 @@ namespace ResourceScanner
 
         private void Render() {
             // view along the main camera's heading, tilted down
-            Transform axe = Camera.main != null ? Camera.main.transform : null;
-            float heading = axe != null ? axe.eulerAngles.y : 0f;
+            Transform main = Camera.main != null ? Camera.main.transform : null;
+            float heading = main != null ? main.eulerAngles.y : 0f;
             Quaternion rot = Quaternion.Euler(35f, heading, 0f);
             // The camera stands well outside the bounding sphere; for radius 2 it is 11 m back and
             // the far plane is 11 + 4 + 5 = 20 m, so the whole deposit fits between near and far.
@@ -267,8 +267,8 @@ namespace ResourceScanner
 
         private void BuildCamera() {
             // The texture size is read once; later changes to the setting do not resize it.
-            int a = Mathf.RoundToInt(Plugin.XRaySize.Value);
-            _rt = new RenderTexture(a, a, 24, RenderTextureFormat.ARGB32);
+            int size = Mathf.RoundToInt(Plugin.XRaySize.Value);
+            _rt = new RenderTexture(size, size, 24, RenderTextureFormat.ARGB32);
             _rt.name = "ResourceScanner_XRay";
             GameObject go = new GameObject("ResourceScanner_XRayCamera");
             UnityEngine.Object.DontDestroyOnLoad(go);             // outlives the window, costs nothing while disabled
