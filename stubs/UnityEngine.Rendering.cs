@@ -124,9 +124,3 @@ namespace UnityEngine.Rendering
     public enum CompareFunction { LessEqual = 4 }
     public enum RenderQueue { Transparent = 3000 }
 }
-
-namespace UnityEngine.SceneManagement
-{
-    // There is one scene here and nothing loads another.
-    public static class SceneManager { }
-}
